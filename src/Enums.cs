@@ -1,0 +1,81 @@
+namespace SyvoRix.VELSAZA.CodeMap
+{
+    public enum CMScrollMapItemKind
+    {
+        HistoryItem,
+        FavoriteItem
+    }
+
+    internal enum DebugOptionKind
+    {
+        TroubleshootingDisableAutoRefresh,
+        IsDebugMode,
+        IsDebugMode_1isOn,
+        IsDebugMode_2isOn,
+        IsDebugMode_3isOn,
+        IsDebugMode_4isOn
+    }
+
+    internal enum OptionKind
+    {
+        MaxLocalHistoryItems,
+        MaxGlobalHistoryItems,
+        Sort,
+        Width,
+        HighlightFavoritesInCode,
+        HighlightHistoryInCode,
+        AddToScrollMapFavorites,
+        AddToScrollMapHistory,
+        Minimized,
+        Theme,
+        Background,
+        ColorIntensity,
+        Side,
+        UseContainerImages,
+        OpacityCodeBackground,
+        MaxLineCount,
+        TrackActiveItem,
+        DiezRegions,
+        ShowRegions,
+        AutoHideMode,
+        SyncCollapsingEditorToCodeMap,
+        SyncCollapsingCodeMapToEditor,
+        UseSlightlyWiderFontsForTypes,
+        TypeTitlesWidenBy,
+        UseSlightlyWiderFontsForInterfaceImpl,
+        InterfaceImplTitlesWidenBy,
+        FontFace,
+        UseGlobalHistory,
+        UseAnimations,
+        ShowParameters,
+        AkFullText,
+        OpacityParameters,
+        VarsConstsAndEnumItems,
+        ShowInterfaces,
+        FilterAlwaysVisible,
+        OpacityRegions,
+        SingleClickNavigation,
+        WhatsNewConsumedForVersion,
+        UseChildScaling,
+        UseNonDimmedImageForPublicMembers,
+        UseCondensedFont,
+        CondenseFontBy,
+        UseCondensedParameterList,
+        CondenseParameterListBy,
+        ShowSupertypeName,
+        ShowImplementedInterfaceNames,
+        NoAutohideOnKeyboardFocus,
+        GroupByItemScope,
+        GroupByItemKind,
+        PlaceRegionsAtTop,
+        PlaceClassesAtTop,
+        ShiftClickMessageDone,
+        Exclusions,
+        WorkbenchVisible,
+        WarningForDays,
+        ScrollToSelected,
+        RefreshIntervalLong,
+        RefreshIntervalShort,
+        ShowDocComments
+    }
+}
