@@ -53,6 +53,15 @@ namespace SyvoRix.VELSAZA.CodeMap
     }
     #endregion //ICodeMapControllerService
 
+    #region SID_CodeMapControllerService
+
+    /// <summary>The service type under which the package offers the ICodeMapControllerService.</summary>
+    [Guid("6C1A5B3E-2D47-4F8A-9E0B-7D3C2A1F5E94")]
+    public interface SID_CodeMapControllerService
+    {
+    }
+    #endregion //SID_CodeMapControllerService
+
     #region CmdIDs
     /// <summary>Command IDs.</summary>
     static class CmdIDs

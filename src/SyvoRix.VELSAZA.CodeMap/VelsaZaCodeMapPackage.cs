@@ -147,7 +147,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                 CodeMapControllerService codeMapControllerService = new CodeMapControllerService();
                 if (codeMapControllerService != null)
                 {
-                    this.AddService(typeof(SID_CodeMapControllerService), codeMapControllerService, true);
+                    ((IServiceContainer)this).AddService(typeof(SID_CodeMapControllerService), codeMapControllerService, true);
                 }
                 else
                 {

@@ -10,6 +10,7 @@ using System.Collections.ObjectModel;
 using System.Runtime.InteropServices;
 using System.Windows.Threading;
 using System.Threading;
+using Thread = System.Threading.Thread;
 using EnvDTE;
 using EnvDTE80;
 using Microsoft.VisualStudio.Text;
@@ -426,7 +427,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                     _codeMapToGlobalHistory.FileCodeModel = fcm;
                 }
                 
-                _isVB = fcm.Language == Constants.vsCMLanguageVB;
+                _isVB = fcm.Language == CodeModelLanguageConstants.vsCMLanguageVB;
 
                 _fcm2 = fcm as FileCodeModel2;
                 if (_fcm2 == null)

@@ -7,6 +7,7 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Microsoft.VisualStudio.Text.Editor;
 using Microsoft.VisualStudio.Text;
+using Span = Microsoft.VisualStudio.Text.Span;
 
 namespace SyvoRix.VELSAZA.CodeMap {
     /// <summary>
