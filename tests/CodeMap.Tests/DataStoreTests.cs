@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 using EnvDTE;
 using Moq;
 using SyvoRix.VELSAZA.CodeMap;
+using DataAccessor = SyvoRix.VELSAZA.CodeMap.GlobalHistory.DataAccessor;
 using SyvoRix.VELSAZA.CodeMap.GlobalHistory;
 using SyvoRix.VELSAZA.Common;
 using Xunit;
