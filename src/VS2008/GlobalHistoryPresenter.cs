@@ -89,6 +89,16 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
 
     private void _globalHistoryUI_OptionsMenuClicked(object sender, EventArgs e)
     {
+      try
+      {
+        // page "History, Favorites"
+        FOptions dlg = new FOptions(_optionsManager, 6);
+        dlg.ShowDialog();
+      }
+      catch (Exception exc)
+      {
+        Xout.LogExc(exc);
+      }
     }
 
     private void _globalHistoryUI_ClearAllMenuClicked(object sender, EventArgs e)

@@ -1095,6 +1095,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                 Action<OptionsManager.SortKind> _changeSortOrder = (sort) =>
                 {
                     _options.SaveOption(OptionKind.Sort, sort);
+                    _LoadOptions();
                     _RefreshTreeNow();
                 };
 
