@@ -22,7 +22,7 @@ namespace SyvoRix.VELSAZA.CodeMap
         internal static readonly ProjectRepository<ProjectData> SharedDataStoreManager = new ProjectRepository<ProjectData>();
         internal static readonly ProjectRepository<Workbench.ProjectData> SharedWorkbenchDataStoreManager = new ProjectRepository<Workbench.ProjectData>();
 
-        private static readonly List<string> _supportedLanguages = new List<string>() { "CSharp", "Basic" };
+        internal static readonly List<string> SupportedLanguages = new List<string>() { "CSharp", "Basic" };
 
         [Import]
         private IOutliningManagerService _outliningManagerService = null;
@@ -62,7 +62,7 @@ namespace SyvoRix.VELSAZA.CodeMap
         internal static bool IsWanted(string contentTypeName, int lineCount, OptionsManager.SideKind side, OptionsManager options)
         //=========================================================================================
         {
-            return _supportedLanguages.Contains(contentTypeName) &&
+            return SupportedLanguages.Contains(contentTypeName) &&
                    (OptionsManager.SideKind)options.LoadOption(OptionKind.Side) == side &&
                    lineCount <= (int)options.LoadOption(OptionKind.MaxLineCount);
         }
