@@ -1297,12 +1297,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                         _RefreshTreeNow();
                         break;
                     case CodeMapMarginUI.MenuOperations.Options:
-                        {
-                            FOptions dlg = new FOptions(_options);
-                            dlg.ShowDialog();
-                            _LoadOptions();
-                            _RefreshTreeNow();
-                        }
+                        ShowOptions();
                         break;
                 }
             }
