@@ -15,13 +15,11 @@ namespace SyvoRix.VELSAZA.Common
     /// </summary>
     internal class DteAdapter
     {
-        private readonly ITextBuffer _textBuffer;
-
         //=========================================================================================
         public DteAdapter(ITextBuffer textBuffer)
         //=========================================================================================
         {
-            _textBuffer = textBuffer;
+            // the DTE is global to Visual Studio: the buffer only says which editor asks
         }
 
         /// <summary>

@@ -32,8 +32,8 @@ namespace SyvoRix.VELSAZA.Common
                     object value = rKey.GetValue(_firstUseValueName);
                     if (value == null)
                     {
-                        rKey.SetValue(_firstUseValueName, today.ToString(_dateFormat, CultureInfo.InvariantCulture), RegistryValueKind.String);
                         value = today.ToString(_dateFormat, CultureInfo.InvariantCulture);
+                        rKey.SetValue(_firstUseValueName, value, RegistryValueKind.String);
                     }
 
                     DateTime firstUse;
