@@ -85,6 +85,20 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
 
       _maxHistoryItems = (int)_optionsManager.LoadOption(OptionKind.MaxGlobalHistoryItems);
       _optionsManager.MaxGlobalHistoryCountChanged += new EventHandler<OptionsManager.MaxGlobalHistoryCountChangedEventArgs>(_options_MaxGlobalHistoryCountChanged);
+      _textView.Closed += new EventHandler(_textView_Closed);
+    }
+
+    private void _textView_Closed(object sender, EventArgs e)
+    {
+      try
+      {
+        _textView.Closed -= new EventHandler(_textView_Closed);
+        _optionsManager.MaxGlobalHistoryCountChanged -= new EventHandler<OptionsManager.MaxGlobalHistoryCountChangedEventArgs>(_options_MaxGlobalHistoryCountChanged);
+      }
+      catch (Exception exc)
+      {
+        Xout.LogExc(exc);
+      }
     }
 
     private void _globalHistoryUI_OptionsMenuClicked(object sender, EventArgs e)
@@ -299,7 +313,7 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
     {
       _RemoveExplanation();
 
-      string itemPath = ce.FullName.Substring(0, ce.FullName.Length - ce.Name.Length - 1);
+      string itemPath = ce.FullName.Length > ce.Name.Length ? ce.FullName.Substring(0, ce.FullName.Length - ce.Name.Length - 1) : string.Empty;
       if (itemPath == string.Empty) return; //roots
 
       GlobalHistoryItem itemAlready = null;

@@ -328,6 +328,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                 _codeMapUI.WidthChanged += new EventHandler<CodeMapMarginUI.WidthChangedEventArgs>(_codeMapUI_WidthChanged);
 
                 _options.WidthChanged += new EventHandler<OptionsManager.WidthChangedEventArgs>(_options_WidthChanged);
+                _textView.Closed += new EventHandler(_textView_Closed);
 
                 try
                 {
@@ -481,6 +482,19 @@ namespace SyvoRix.VELSAZA.CodeMap
             {
                 _textView.GotAggregateFocus -= _textView_GotAggregateFocus;
                 _FinalizeInitialization();
+            }
+            catch (Exception e2)
+            {
+                Xout.LogExc(e2);
+            }
+        }
+
+        void _textView_Closed(object sender, EventArgs e)
+        {
+            try
+            {
+                _textView.Closed -= _textView_Closed;
+                _options.WidthChanged -= _options_WidthChanged;
             }
             catch (Exception e2)
             {

@@ -101,7 +101,7 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
 					{
 						foreach (string item in filters)
 						{
-							if (Regex.IsMatch(filename, item.Trim(), RegexOptions.IgnoreCase))
+							if (item.Trim().Length > 0 && Regex.IsMatch(filename, item.Trim(), RegexOptions.IgnoreCase))
 							{
 								isFilteredOut = true;
 								break;
