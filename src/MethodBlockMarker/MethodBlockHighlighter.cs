@@ -307,7 +307,7 @@ namespace SyvoRix.VELSAZA.MethodBlockMarker
                 }
 
                 SnapshotPoint first = visible.HasValue ? visible.Value.Start : span.Start;
-                SnapshotPoint last = visible.HasValue ? visible.Value.End : span.Start;
+                SnapshotPoint last = visible.HasValue ? visible.Value.End - 1 : span.Start;
                 double top = lines.GetTextViewLineContainingBufferPosition(first).Top;
                 double bottom = lines.GetTextViewLineContainingBufferPosition(last).Bottom;
 
