@@ -758,7 +758,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 			}
 
 			static bool _FindMemberInInterface(CodeInterface ci, string name, CodeElements parameters) {
-				if (ci.Members.Count > 2) {
+				if (ci.Members.Count > 2 && ci.InfoLocation == vsCMInfoLocation.vsCMInfoLocationExternal) {
 					HashSet<string> interfaceMembers = null;
 					Action cache = () => {
 						interfaceMembers = new HashSet<string>();
@@ -768,14 +768,14 @@ namespace SyvoRix.VELSAZA.CodeMap {
 							}
 						}
 
-						_cache.Add(ci.Name, interfaceMembers);
+						_cache.Add(ci.FullName, interfaceMembers);
 					};
 
 					if (_cache == null) {
 						_cache = new Dictionary<string, HashSet<string>>();
 						cache.Invoke();
 					}
-					else if (_cache.TryGetValue(ci.Name, out interfaceMembers)) {
+					else if (_cache.TryGetValue(ci.FullName, out interfaceMembers)) {
 						if (!interfaceMembers.Contains(name)) {
 							return false;
 						}
