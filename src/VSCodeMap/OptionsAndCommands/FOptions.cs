@@ -232,7 +232,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                             if (checkBox.Checked != (bool)_optionsManager.LoadOption(optionKind))
                             {
                                 _optionsManager.SaveOption(optionKind, checkBox.Checked);
-                                changesRequireRestart = requireRestart;
+                                changesRequireRestart |= requireRestart;
                             }
                         };
                     Action<OptionKind, NumericUpDown, bool> updateNumberOption = (OptionKind optionKind, NumericUpDown numericUpDown, bool requireRestart) =>
@@ -240,7 +240,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                         if ((int)numericUpDown.Value != (int)_optionsManager.LoadOption(optionKind))
                         {
                             _optionsManager.SaveOption(optionKind, (int)numericUpDown.Value);
-                            changesRequireRestart = requireRestart;
+                            changesRequireRestart |= requireRestart;
                         }
                     };
                     Action<OptionKind, ComboBox, bool> updateSelectOption = (OptionKind optionKind, ComboBox comboBox, bool requireRestart) =>
@@ -248,7 +248,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                         if (comboBox.SelectedIndex != (int)_optionsManager.LoadOption(optionKind))
                         {
                             _optionsManager.SaveOption(optionKind, comboBox.SelectedIndex);
-                            changesRequireRestart = requireRestart;
+                            changesRequireRestart |= requireRestart;
                         }
                     };
 
