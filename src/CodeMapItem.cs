@@ -816,7 +816,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 				if (cmiParent != null)
 				{
 					// get the top history level among the children
-					int iChildHlPoint = 100;
+					int iChildHlPoint = HistoryManager.HistoryLevelNotInHistory;
 					foreach (CodeMapItem cmi in cmiParent.Items)
 					{
 						if (cmi.IsClassType || cmi.IsRegion)
@@ -863,7 +863,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 						bool bDone = true;
 						foreach (CodeMapItem sibling in this.ParentItem.Items)
 						{
-							if (((sibling.IsClassType || sibling.IsRegion) && sibling.HasChildInHistory) || sibling.HistoryLevel != 100)
+							if (((sibling.IsClassType || sibling.IsRegion) && sibling.HasChildInHistory) || sibling.HistoryLevel != HistoryManager.HistoryLevelNotInHistory)
 							{
 								bDone = false;
 								break;
@@ -900,14 +900,14 @@ namespace SyvoRix.VELSAZA.CodeMap
 			get { return _childInHistoryTopLevel; }
 			set
 			{
-				_childInHistoryTopLevel = (value <= 5) ? value : 100;
+				_childInHistoryTopLevel = (value <= 5) ? value : HistoryManager.HistoryLevelNotInHistory;
 
 				// get the new top
 				CodeMapItem cmiParent = (null == this.RegionItem) ? this.ParentItem : this.RegionItem;
 				if (cmiParent != null)
 				{
 					// test the collection for changes
-					int iChildHlPoint = 100;
+					int iChildHlPoint = HistoryManager.HistoryLevelNotInHistory;
 					foreach (CodeMapItem cmi in cmiParent.Items)
 					{
 						if (cmi.IsClassType || cmi.IsRegion)
@@ -924,7 +924,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 
 					// levels above 5 are reset to the initial level
 					if (iChildHlPoint > 5)
-						iChildHlPoint = 100;
+						iChildHlPoint = HistoryManager.HistoryLevelNotInHistory;
 
 					cmiParent.ChildInHistoryTopLevel = iChildHlPoint;
 				}
@@ -1400,10 +1400,10 @@ namespace SyvoRix.VELSAZA.CodeMap
 		private bool _hasChildFavorite;
 		private bool _isFavorite;
 		private bool _imageFavoriteVisible;
-		private int _historyLevel = 100;
+		private int _historyLevel = HistoryManager.HistoryLevelNotInHistory;
 		private bool _isInHistory;
 		private bool _hasChildInHistory;
-		private int _childInHistoryTopLevel = 100;
+		private int _childInHistoryTopLevel = HistoryManager.HistoryLevelNotInHistory;
 		private HighlightColor _inCodeHighlightColor;
 
 		private string _imageSource = @"img\method.ico";

@@ -317,7 +317,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                 }
                 if (piHistoryData != null)
                 {
-                    if (item.HistoryLevel != 100 && !item.IsClassType)
+                    if (item.HistoryLevel != HistoryManager.HistoryLevelNotInHistory && !item.IsClassType)
                     {
                         hdataItem = new HistoryDataItem(item.Path, item.HistoryLevel, item.LastVisitedLine, item.LastVisitedChar);
                         piHistoryData.DataItems.Add(hdataItem);

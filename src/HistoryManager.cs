@@ -13,7 +13,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 {
 	internal class HistoryManager
 	{
-		private const int HistoryLevelNotInHistory = 100;
+		internal const int HistoryLevelNotInHistory = 100;
 
 		private Queue<CodeMapItem> _historyQueue;
 		private readonly DataAccessor _codeMapStorage;

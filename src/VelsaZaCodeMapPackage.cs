@@ -100,12 +100,12 @@ namespace SyvoRix.VELSAZA.CodeMap
                 if (mcs != null)
                 {
                     // Show - VelsaZa main menu
-                    CommandID menuCommandID = new CommandID(Guids.guidVelsaZaCmdSet, 256);
+                    CommandID menuCommandID = new CommandID(Guids.guidVelsaZaCmdSet, CmdIDs.cmdidShowCodeMap);
                     OleMenuCommand menuItem = new OleMenuCommand(ShowMenuCommandCallback, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     // customize VelsaZa plugin
-                    CommandID cmd = new CommandID(Guids.guidVelsaZaCmdSet, 272);
+                    CommandID cmd = new CommandID(Guids.guidVelsaZaCmdSet, CmdIDs.cmdidCustomizeCodeMap);
                     OleMenuCommand cmdItem = new OleMenuCommand(CustomizeMenuCommandCallback, cmd);
                     mcs.AddCommand(cmdItem);
                 }

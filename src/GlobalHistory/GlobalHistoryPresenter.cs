@@ -361,7 +361,7 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
 
     public double Width
     {
-      get { return (_side == OptionsManager.SideKind.Left && !_autoHide) ? _width : 150; }
+      get { return (_side == OptionsManager.SideKind.Left && !_autoHide) ? _width : _widthWhenCodeMapOnRight; }
       set
       {
         if (_side == OptionsManager.SideKind.Left && !_autoHide)
@@ -371,8 +371,8 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
         }
         else
         {
-          _width = 150;
-          _globalHistoryUI.Width = 150;
+          _width = _widthWhenCodeMapOnRight;
+          _globalHistoryUI.Width = _widthWhenCodeMapOnRight;
         }
       }
     }
