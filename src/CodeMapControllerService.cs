@@ -110,5 +110,5 @@ namespace SyvoRix.VELSAZA.CodeMap {
             fInfo.ShowDialog();
         } // ShowInfo
         #endregion // ICodeMapControllerService members
-    } // class CodeMapCOntrollerService
+    } // class CodeMapControllerService
 } // ns
