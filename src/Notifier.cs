@@ -1,6 +1,4 @@
-using System;
 using System.ComponentModel;
-using System.Threading;
 
 namespace SyvoRix.VELSAZA.CodeMap
 {
@@ -9,35 +7,10 @@ namespace SyvoRix.VELSAZA.CodeMap
 	/// </summary>
 	public abstract class Notifier : INotifyPropertyChanged
 	{
-		private PropertyChangedEventHandler fOnPropertyChanged;
 		/// <summary>
 		/// Occurs when a property value changes.
 		/// </summary>
-		public event PropertyChangedEventHandler PropertyChanged
-		{
-			add
-			{
-				PropertyChangedEventHandler _PropertyChanged = fOnPropertyChanged;
-				PropertyChangedEventHandler _PropertyChanged2;
-				do
-				{
-					_PropertyChanged2 = _PropertyChanged;
-					_PropertyChanged = Interlocked.CompareExchange(ref fOnPropertyChanged, (PropertyChangedEventHandler)Delegate.Combine(_PropertyChanged2, value), _PropertyChanged);
-				}
-				while (_PropertyChanged != _PropertyChanged2);
-			}
-			remove
-			{
-				PropertyChangedEventHandler _PropertyChanged = fOnPropertyChanged;
-				PropertyChangedEventHandler _PropertyChanged2;
-				do
-				{
-					_PropertyChanged2 = _PropertyChanged;
-					_PropertyChanged = Interlocked.CompareExchange(ref fOnPropertyChanged, (PropertyChangedEventHandler)Delegate.Remove(_PropertyChanged2, value), _PropertyChanged);
-				}
-				while (_PropertyChanged != _PropertyChanged2);
-			}
-		}
+		public event PropertyChangedEventHandler PropertyChanged;
 
 		/// <summary>
 		/// Called when [property changed].
@@ -45,9 +18,9 @@ namespace SyvoRix.VELSAZA.CodeMap
 		/// <param name="propertyName">Name of the property.</param>
 		protected void OnPropertyChanged(string propertyName)
 		{
-			if (fOnPropertyChanged != null)
+			if (PropertyChanged != null)
 			{
-				fOnPropertyChanged(this, new PropertyChangedEventArgs(propertyName));
+				PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 			}
 		}
 	}

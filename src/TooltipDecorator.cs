@@ -98,9 +98,9 @@ namespace SyvoRix.VELSAZA.CodeMap
 						{
 							string type = _GetShortTypeOnly(func.get_Prototype((int)vsCMPrototype.vsCMPrototypeType), ce, isVb);
 							string pr = func.get_Prototype((int)vsCMPrototype.vsCMPrototypeParamTypes);
-							string accesName = _GetAccesName(func.Access, isVb);
+							string accessName = _GetAccessName(func.Access, isVb);
 
-							kind = accesName + (isVb ? pr + type : type + pr);
+							kind = accessName + (isVb ? pr + type : type + pr);
 						}
 						break;
 					case vsCMElement.vsCMElementProperty:
@@ -108,9 +108,9 @@ namespace SyvoRix.VELSAZA.CodeMap
 						if (prop != null)
 						{
 							string type = _GetShortTypeOnly(prop.get_Prototype((int)vsCMPrototype.vsCMPrototypeType), ce, isVb);
-							string accesName = _GetAccesName(prop.Access, isVb);
+							string accessName = _GetAccessName(prop.Access, isVb);
 
-							kind = accesName + type + (ce.Name.Equals("this") ? "" : ce.Name);                            
+							kind = accessName + type + (ce.Name.Equals("this") ? "" : ce.Name);                            
 						}
 						break;
 				}
@@ -136,9 +136,9 @@ namespace SyvoRix.VELSAZA.CodeMap
 				{
 					string type = variable.get_Prototype((int)vsCMPrototype.vsCMPrototypeType);
 
-					string accesName = _GetAccesName(variable.Access, isVb);
+					string accessName = _GetAccessName(variable.Access, isVb);
 
-					kind = (isVb ? "" : accesName) + type;
+					kind = (isVb ? "" : accessName) + type;
 				}
 			}
 			catch
@@ -153,7 +153,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 
 		#region helpers
 
-		private string _GetAccesName(vsCMAccess access, bool isVB)
+		private string _GetAccessName(vsCMAccess access, bool isVB)
 		{
 			switch (access)
 			{
