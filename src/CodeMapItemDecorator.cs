@@ -52,7 +52,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 			case vsCMElement.vsCMElementStruct:
 				return "img\\struct.ico";
 			case vsCMElement.vsCMElementEvent:
-				var codeEvent = default(CodeEvent);
+				CodeEvent codeEvent = null;
 				try {
 					codeEvent = codeElement as CodeEvent;
 				}
@@ -71,7 +71,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 				interfaceImplementor = InterfaceDetector.IsValid(codeElement);
 				break;
 			case vsCMElement.vsCMElementFunction:
-				var codeFunction = default(CodeFunction);
+				CodeFunction codeFunction = null;
 				try {
 					codeFunction = codeElement as CodeFunction;
 				}
@@ -101,7 +101,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 				}
 				break;
 			case vsCMElement.vsCMElementProperty:
-				var codeProperty = default(CodeProperty2);
+				CodeProperty2 codeProperty = null;
 				try {
 					codeProperty = codeElement as CodeProperty2;
 				}
@@ -120,7 +120,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 				interfaceImplementor = InterfaceDetector.IsValid(codeElement);
 				break;
 			case vsCMElement.vsCMElementVariable:
-				var codeVariable = default(CodeVariable2);
+				CodeVariable2 codeVariable = null;
 				try {
 					codeVariable = codeElement as CodeVariable2;
 				}
@@ -137,7 +137,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 
 				if (codeVariable != null) {
 					if (codeVariable.IsConstant) {
-						var enumDetectorCe = default(CodeEnum);
+						CodeEnum enumDetectorCe = null;
 						try {
 							enumDetectorCe = codeVariable.Parent as CodeEnum;
 						}
@@ -254,7 +254,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 
 			switch (_item.CodeElement.Kind) {
 			case vsCMElement.vsCMElementEvent:
-				var codeEvent = default(CodeEvent);
+				CodeEvent codeEvent = null;
 				try {
 					codeEvent = _item.CodeElement as CodeEvent;
 				}
@@ -285,7 +285,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 
 				break;
 			case vsCMElement.vsCMElementFunction:
-				var codeFunction = default(CodeFunction);
+				CodeFunction codeFunction = null;
 				try {
 					codeFunction = _item.CodeElement as CodeFunction;
 				}
@@ -331,7 +331,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 				}
 				break;
 			case vsCMElement.vsCMElementProperty:
-				var codeProperty = default(CodeProperty2);
+				CodeProperty2 codeProperty = null;
 				try {
 					codeProperty = _item.CodeElement as CodeProperty2;
 				}
@@ -361,7 +361,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 				}
 				break;
 			case vsCMElement.vsCMElementVariable:
-				var codeVariable = default(CodeVariable2);
+				CodeVariable2 codeVariable = null;
 				try {
 					codeVariable = _item.CodeElement as CodeVariable2;
 				}
@@ -384,7 +384,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 						break;
 					}
 					if (codeVariable.IsConstant) {
-						var enumDetectorCe = default(CodeEnum);
+						CodeEnum enumDetectorCe = null;
 						try {
 							enumDetectorCe = codeVariable.Parent as CodeEnum;
 						}
@@ -479,8 +479,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 					return false;
 				}
 
-				var firstParam = default(CodeParameter);
-				firstParam = cf.Parameters.Item(1) as CodeParameter;
+				CodeParameter firstParam = cf.Parameters.Item(1) as CodeParameter;
 				if (firstParam == null || firstParam.Type == null || firstParam.Type.AsFullName == null) {
 					return false;
 				}
@@ -489,8 +488,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 					return false;
 				}
 
-				var secondParam = default(CodeParameter);
-				secondParam = cf.Parameters.Item(2) as CodeParameter;
+				CodeParameter secondParam = cf.Parameters.Item(2) as CodeParameter;
 				if (secondParam == null || secondParam.Type == null || secondParam.Type.AsFullName == null) {
 					return false;
 				}
@@ -499,7 +497,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 					return true;
 				}
 
-				var argsType = default(CodeType);
+				CodeType argsType = null;
 				try {
 					argsType = secondParam.Type.CodeType;
 				}

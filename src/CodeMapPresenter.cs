@@ -1926,11 +1926,9 @@ namespace SyvoRix.VELSAZA.CodeMap
 
                         if (_loadedOptions.ShowRegions)
                         {
-                            OutliningIntegrator.Region region = null;
-                            region = _outlining.GetRegionForCodeElement(ce);
+                            OutliningIntegrator.Region region = _outlining.GetRegionForCodeElement(ce);
 
-                            OutliningIntegrator.Region regionOfParent = null;
-                            regionOfParent = _outlining.GetRegionForCodeElement(ce.Collection.Parent as CodeElement);
+                            OutliningIntegrator.Region regionOfParent = _outlining.GetRegionForCodeElement(ce.Collection.Parent as CodeElement);
 
                             if (region != null && region != regionOfParent)
                             {
@@ -2565,8 +2563,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                         TextSelection tsel = (TextSelection)_fcm2.DTE.ActiveDocument.Selection;
                         TextPoint tp = tsel.AnchorPoint;
 
-                        CodeElement2 cf = null;
-                        cf = _TryGetCE(tp, vsCMElement.vsCMElementProperty);
+                        CodeElement2 cf = _TryGetCE(tp, vsCMElement.vsCMElementProperty);
                         if (cf != null)
                         {
                             return cf;

@@ -338,8 +338,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                               return null;
                         };
 
-                        CodeElement ceFromPoint = null;
-                        ceFromPoint = dlgtElementFromPoint(editPoint, vsCMElement.vsCMElementClass);
+                        CodeElement ceFromPoint = dlgtElementFromPoint(editPoint, vsCMElement.vsCMElementClass);
                         if (ceFromPoint != null)
                         {
                            return _GetCodeMapItemFromCodeElement(ceFromPoint, _tvw.Items);

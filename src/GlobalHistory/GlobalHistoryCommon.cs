@@ -91,8 +91,7 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
 			try
 			{
 				// Get filename from textview
-				string filename = string.Empty;
-			    filename = Support.GetFileNameForTextBuffer(wpfTextViewHost.TextView.TextBuffer);
+				string filename = Support.GetFileNameForTextBuffer(wpfTextViewHost.TextView.TextBuffer);
 
 				if (filename.Length > 0 && filter != null && filter.Length > 0)
 				{
