@@ -268,7 +268,7 @@ namespace SyvoRix.VELSAZA.CodeMap
             {
                 Microsoft.VisualStudio.Text.Span mspan;
                 if (!e.Span.IsEmpty)
-                    mspan = (Microsoft.VisualStudio.Text.Span)e.Span;
+                    mspan = e.Span;
                 else
                     mspan = new Microsoft.VisualStudio.Text.Span(e.Span.Start, 1);
 

@@ -613,16 +613,14 @@ namespace SyvoRix.VELSAZA.CodeMap {
 						code = code.Replace("\t", " ");
 
 						// look for " Implements "
-						int impLoc = -1;
 						string implementsString = " Implements ";
-						impLoc = code.IndexOf(implementsString);
+						int impLoc = code.IndexOf(implementsString);
 						if (impLoc >= 0) {
 							int implementorLoc = impLoc + implementsString.Length;
 							string rest;
 
 							// see if there is a space (included in " Handles " to resolve conflicts with an interface named Handles)
-							int spaceLoc = -1;
-							spaceLoc = code.IndexOf(' ', implementorLoc);
+							int spaceLoc = code.IndexOf(' ', implementorLoc);
 							if (spaceLoc >= 0) {
 								rest = code.Substring(implementorLoc, spaceLoc - implementorLoc);
 							}
@@ -631,8 +629,7 @@ namespace SyvoRix.VELSAZA.CodeMap {
 							}
 
 							// find last '.'
-							int periodLoc = -1;
-							periodLoc = rest.LastIndexOf('.');
+							int periodLoc = rest.LastIndexOf('.');
 
 							// if found
 							if (periodLoc >= 0) {
@@ -640,7 +637,6 @@ namespace SyvoRix.VELSAZA.CodeMap {
 								rest = rest.Substring(0, periodLoc);
 
 								// find next last '.'
-								periodLoc = -1;
 								periodLoc = rest.LastIndexOf('.');
 
 								// if found

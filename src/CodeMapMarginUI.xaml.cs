@@ -250,7 +250,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                     CodeMapItem nodeAsClass = node.IsClassType ? node : node.ParentItem;
                     if (nodeAsClass != null)
                     {
-                        if (_lastHoveredClassItem != (object)nodeAsClass && _lastHoveredClassItem != null)
+                        if (_lastHoveredClassItem != nodeAsClass && _lastHoveredClassItem != null)
                         {
                             _lastHoveredClassItem.IsLastHoveredClassItem = false;
                         }
@@ -356,7 +356,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                         && !node.IsImplementedInterface && !node.IsNamedBookmark && !node.IsNamedBookmarksContainer
                         )
                     {
-                        if (nodeSource.InterfaceItem == (object)node.InterfaceItem)
+                        if (nodeSource.InterfaceItem == node.InterfaceItem)
                         {
                             if (parentTvi != null)
                             {
@@ -545,7 +545,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                         FrameworkElement fe = sender as FrameworkElement;
 
                         int middleActualHeight = (int)(fe.ActualHeight / 2);
-                        if (e.GetPosition(fe).Y <= (int)middleActualHeight)
+                        if (e.GetPosition(fe).Y <= middleActualHeight)
                         {
                             node.IsDragIndicatorUp = false;
                             OnDropped(sourceNode, node, true);
@@ -628,7 +628,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 
                 // inspect the current selected item and refresh the popup
                 CodeMapItem selectedItem = this.tvw1.SelectedItem as CodeMapItem;
-                bool isSelected = (CodeMapItem)selectedItem != null;
+                bool isSelected = selectedItem != null;
 
                 bool isSelectedImplementedInterfaceOrRegion = false;
                 if (isSelected)
@@ -686,7 +686,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                 }
 
                 //Add to Global Shortcuts is not applicable (must be hidden) from with the Global Shortcuts Categories
-                bool isWorkbenchVisible = _loadedOptions != null ? ((bool)_loadedOptions.WorkbenchVisible) : false;
+                bool isWorkbenchVisible = _loadedOptions != null ? _loadedOptions.WorkbenchVisible : false;
                 mnuAddToGlobalShortcuts.Visibility = isSelected && mnuMarkAsFavorite.IsVisible && !selectedItem.IsClassType && isWorkbenchVisible != false
                     ? Visibility.Visible : Visibility.Collapsed;
 
@@ -1798,7 +1798,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                             if ((bool)_options.LoadOption(OptionKind.SingleClickNavigation))
                             {
                                 CodeMapItem nodeItem = this.tvw1.SelectedItem as CodeMapItem;
-                                if (nodeItem != null && nodeItem == (object)this._itemMouseDown)
+                                if (nodeItem != null && nodeItem == this._itemMouseDown)
                                 {
                                     e.Handled = true;
 

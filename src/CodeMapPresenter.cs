@@ -779,7 +779,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                 {
                     _isEditingNewElement_lastCe = ce;
                     _isEditingNewElement_lastLine = tp.Line - ce.StartPoint.Line;
-                    _isEditingNewElement_lastChar = (int)tp.LineCharOffset;
+                    _isEditingNewElement_lastChar = tp.LineCharOffset;
                     _isEditingNewElement_lastScope = kind;
                     return true;
                 }
@@ -1766,9 +1766,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 
                             if (parentItem != null)
                             {
-                                CodeMapItem node = null;
-
-                                node = _NewCodeMapItem(nbm.Name);
+                                CodeMapItem node = _NewCodeMapItem(nbm.Name);
                                 if (node != null)
                                 {
                                     node.NamedBookmark = nbm;

@@ -294,7 +294,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                   EditPoint editPoint = null;
                   try
                   {
-                     editPoint = td.CreateEditPoint(null) as EditPoint;
+                     editPoint = td.CreateEditPoint(null);
                   }
                   catch { }
                   if (editPoint != null)
