@@ -861,7 +861,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 					{
 						// sibling check first
 						bool bDone = true;
-						foreach (CodeMapItem sibling in this.ParentItem.Items)
+						foreach (CodeMapItem sibling in (this.RegionItem != null ? this.RegionItem.Items : this.ParentItem.Items))
 						{
 							if (((sibling.IsClassType || sibling.IsRegion) && sibling.HasChildInHistory) || sibling.HistoryLevel != HistoryManager.HistoryLevelNotInHistory)
 							{
@@ -1276,7 +1276,9 @@ namespace SyvoRix.VELSAZA.CodeMap
 					if (path.StartsWith(s + ".") && 0 < striker.Children.Count)
 					{
 						// descend into the element that prefixes the path
-						return _FindCodeElement_Walker(path, striker.Children);
+						CodeElement found = _FindCodeElement_Walker(path, striker.Children);
+						if (found != null)
+							return found;
 					}
 				}
 			}

@@ -633,7 +633,8 @@ namespace SyvoRix.VELSAZA.CodeMap {
 
 							// if found
 							if (periodLoc >= 0) {
-								ImplementedMemberName = rest.Substring(periodLoc);
+								ImplementedMemberName = rest.Substring(periodLoc + 1);
+								ExplicitImplementation = false;
 								rest = rest.Substring(0, periodLoc);
 
 								// find next last '.'

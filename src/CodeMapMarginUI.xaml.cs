@@ -976,7 +976,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                                 }
                                 else
                                 {
-                                    if (newWidth == this.MinimizedSize)
+                                    if (newWidth < this.MinimizedSize + 1)
                                     {
                                         OnWidthChanged(0, WidthChangedKind.Minimize);
                                     }

@@ -385,10 +385,18 @@ namespace SyvoRix.VELSAZA.CodeMap
             {
                 _loadedOptions.TypeTitlesScaleX = (100 + Convert.ToDouble(_options.LoadOption(OptionKind.TypeTitlesWidenBy))) / 100;
             }
+            else
+            {
+                _loadedOptions.TypeTitlesScaleX = 1;
+            }
 
             if ((bool) _options.LoadOption(OptionKind.UseSlightlyWiderFontsForInterfaceImpl))
             {
                 _loadedOptions.InterfaceImplsScaleX = (100 + Convert.ToDouble(_options.LoadOption(OptionKind.InterfaceImplTitlesWidenBy))) / 100;
+            }
+            else
+            {
+                _loadedOptions.InterfaceImplsScaleX = 1;
             }
         }
 
@@ -2171,7 +2179,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                                             parent.IsExpanded = true;
                                         }
 
-                                        interfaceNode.ProjectItem = parent.ProjectItem;
+                                        interfaceNode.ProjectItem = ce.ProjectItem;
                                         interfaceNode.IsImplementedInterface = true;
                                         interfaceNode.TitleScaleX = _loadedOptions.InterfaceImplsScaleX;
                                         interfaceNode.TrackingPoint = node.TrackingPoint;
@@ -2680,6 +2688,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                     _timerWaitForRefreshThreadToFinish.Stop();
                 }
                 _threadRefresh.Abort();
+                _threadRefresh.Join();
             }
         }
 

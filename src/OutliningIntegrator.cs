@@ -362,7 +362,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                            return _GetCodeMapItemFromCodeElement(ceFromPoint, _tvw.Items);
                         }
 
-                        if (ceFromPoint.Language.Equals(EnvDTE.CodeModelLanguageConstants.vsCMLanguageVB))
+                        if (_isVB)
                         {
                            ceFromPoint = dlgtElementFromPoint(editPoint, vsCMElement.vsCMElementFunctionInvokeStmt);
                            if (ceFromPoint != null)
