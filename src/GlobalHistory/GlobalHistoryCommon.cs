@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Text.RegularExpressions;
 using Microsoft.VisualStudio.Text;
 using Microsoft.VisualStudio.Text.Editor;
@@ -73,7 +74,7 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
 			{
 				for (int i = 1; i <= (itemcount - max); i++)
 				{
-					items.RemoveAt(items.Count - 1);
+					items.Remove(items.Last(x => !x.IsSeparator));
 				}
 			}
 		}

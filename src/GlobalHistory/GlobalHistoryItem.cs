@@ -350,7 +350,11 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
                     // rooted at this element, walk the children
                     if (path.StartsWith(fn + "."))
                     {
-                        return _FindCodeElement_Walker(path, element.Children);
+                        CodeElement found = _FindCodeElement_Walker(path, element.Children);
+                        if (found != null)
+                        {
+                            return found;
+                        }
                     }
 
                     // otherwise, try next element

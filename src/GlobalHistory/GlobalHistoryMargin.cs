@@ -159,7 +159,7 @@ namespace SyvoRix.VELSAZA.CodeMap.GlobalHistory
 		{
 			try
 			{
-				if (!marginName.Equals("CS10GlobalHistoryRightMargin") && !marginName.Equals("CS10GlobalHistoryRightMargin"))
+				if (!marginName.Equals("CS10GlobalHistoryRightMargin") && !marginName.Equals("CS10GlobalHistoryLeftMargin"))
 					return null;
 
 				GlobalHistoryMargin margin = null;
