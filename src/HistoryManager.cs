@@ -37,8 +37,8 @@ namespace SyvoRix.VELSAZA.CodeMap
 				_tvw = tvw;
 				_textView = textView;
 
-				_highlightInCode = (bool) optionsManager.LoadOption(OptionKind.HighlightHistoryInCode);
-				_addToScrollMap = (bool) optionsManager.LoadOption(OptionKind.AddToScrollMapHistory);
+				_highlightInCode = optionsManager != null && (bool) optionsManager.LoadOption(OptionKind.HighlightHistoryInCode);
+				_addToScrollMap = optionsManager != null && (bool) optionsManager.LoadOption(OptionKind.AddToScrollMapHistory);
 
 				_historyQueue = _codeMapStorage.GetHistoryQueue(_projectItem, _tvw);
 				if (_historyQueue == null)
@@ -83,7 +83,7 @@ namespace SyvoRix.VELSAZA.CodeMap
 		{
 			get
 			{
-				return _historyQueue.Count;				
+				return _historyQueue == null ? 0 : _historyQueue.Count;
 			}
 		}
 
