@@ -688,7 +688,7 @@ namespace SyvoRix.VELSAZA.CodeMap
             if (! fontFace.Equals(_fontFaceDefault))
             {
                 FontFamily ff = null;
-                try { ff = new FontFamily(fontFace);}
+                try { if (Array.Exists(System.Drawing.FontFamily.Families, f => string.Equals(f.Name, fontFace, StringComparison.OrdinalIgnoreCase))) ff = new FontFamily(fontFace);}
                 catch { }
                 if (ff == null) return _fontFaceDefault;
             }
@@ -716,7 +716,7 @@ namespace SyvoRix.VELSAZA.CodeMap
                         _regKeyOptions.SetValue(_minimizedValueName, value, RegistryValueKind.DWord);
                         break;
                     case OptionKind.Width:
-                        i = _CoerceValueBetweenMinAndMax(value, _widthMin, _widthMax, _widthMax);
+                        i = _CoerceValueBetweenMinAndMax(value, _widthMin, _widthMax, _widthDefault);
                         _regKeyOptions.SetValue(_widthValueName, i, RegistryValueKind.DWord);
                         OnWidthChanged(i);
                         break; 
