@@ -27,11 +27,11 @@ namespace SyvoRix.VELSAZA.Common
         private readonly Dictionary<string, T> _stores = new Dictionary<string, T>(StringComparer.OrdinalIgnoreCase);
 
         /// <summary>
-        /// All stores held.
+        /// All stores held, as a copy taken under the lock.
         /// </summary>
         public IEnumerable<T> ProjectDataStores
         {
-            get { return _stores.Values; }
+            get { lock (_stores) { return new List<T>(_stores.Values); } }
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace SyvoRix.VELSAZA.Common
         public void WalkAll()
         //=========================================================================================
         {
-            foreach (T projectData in _stores.Values)
+            foreach (T projectData in ProjectDataStores)
             {
                 projectData.Walk();
             }
